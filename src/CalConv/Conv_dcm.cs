@@ -91,7 +91,7 @@ namespace CalConv
 
 		// Erkennt Elemente im String am Anfang mit Regulärem Ausdruck
 		private Regex rSearchElements =
-			new Regex("(?<=STUETZSTELLENVERTEILUNG|GRUPPENKENNLINIE|KENNFELD|FESTKENNLINIE|KENNLINIE|TEXTSTRING|FESTWERT |FESTWERTEBLOCK).+(?=\\s+)");
+			new Regex("(?<=STUETZSTELLENVERTEILUNG|GRUPPENKENNLINIE|KENNFELD|FESTKENNLINIE|KENNLINIE|TEXTSTRING|FESTWERT |FESTWERTEBLOCK).+?(?=\\s+)");
 		
 		// Erkennt Elemente im String am Anfang mit Regulärem Ausdruck
 		private Regex rSearchElements2 =
@@ -314,7 +314,7 @@ namespace CalConv
 				if (r != null)
 					r.Close();	
 
-				if (parser != null){
+				if (parser != null && System.Runtime.InteropServices.Marshal.IsComObject(parser)){
 					// The COM reference count is released until it reaches zero, so that the
 					// parser object is freed.
 					while (System.Runtime.InteropServices.Marshal.ReleaseComObject(parser) > 0){}
@@ -800,11 +800,10 @@ namespace CalConv
 			string s = "";
 			bool isend = s == "END";
 			// The read also stops at end of stream, so a block without END does not read past the
-			// file. Because isend is set before the next read, one more line is consumed after
-			// END.
+			// file.
 			while(!isend && !r.EndOfStream){
-				isend = s == "END";
 				s = r.ReadLine();
+				isend = s == "END";
 				if(s.Trim().StartsWith("WERT") == true){
 					collectValues(s, sName, werte);
 				}
@@ -985,14 +984,14 @@ namespace CalConv
 				for (int i = 0; i < m_Zahlen.Count; i++){
 					help2 = m_Zahlen[i].Value.ToString().Trim();
 					// Decimal points become commas before parsing and output, so a DCM value of
-					// 1.5 is written as 1,5. The hex test parses that comma form with the current
+					// 1.5 is written as 1,5. The hex test parses that comma form with the de-DE
 					// culture.
 					if (!(help2.Length > 0)) {
 					}
 					else{
 						help2 = help2.Replace('.', ',');
 						double value;
-						if(m_HexValues && help2 != string.Empty && double.TryParse(help2, out value) && value == Math.Round(value))
+						if(m_HexValues && help2 != string.Empty && double.TryParse(help2, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.GetCultureInfo("de-DE"), out value) && value == Math.Round(value))
 						{
 							help2 = string.Format("0x{0:X}", (int)value);
 						}

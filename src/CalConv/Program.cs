@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
+using Conv_csv;
 
 
 namespace CalConv
@@ -183,7 +184,7 @@ namespace CalConv
                 else
                 {
                     // Reached when neither an input file was given.
-                    MessageBox.Show("Please specify a Log-File.".ToString(), "CalConv");
+                    MessageBox.Show("Please specify a CVX- or DCM-File.".ToString(), "CalConv");
                     writeUsage("");
                     return 1;
                 }
@@ -196,7 +197,7 @@ namespace CalConv
         //------------------------------------------------
         public static void writeUsage(string s)
         {
-            MessageBox.Show(s + "Usage:\r\n\n CalConv.exe [-CVX CVXFile] [-DCM DCMFile] [-CDF CDFFile] [-A2L Asap2File] [-CVXFormat] [-Out OutputFile] [/HexValues] -Log LogFile\r\n\r\n-CVX CVXFile\t\t\tCVX V1.x or V2.x file which has to be converted\r\n-DCM DCMFile\t\t\tDCM file which has to be converted\r\n-CDF CDFFile\t\t\tCDF file which has to be converted\r\n-A2L Asap2File\t\t\tRelated Asap2 file (needed to resolve 'string'-conversions)\r\n-CVXFormat CVXFormat\t\tOutput format of CVX file. Possible values are CVX1.0 and CVX2.1.\r\n\t\t\t\t(It works only with DCM->CVX conversion). CVX1.0 is the default value.\r\n-Out OutputFile\t\t\tResulting CVX 1.0/CVX 2.1 output file (default is '<INPUT-File>.csv')\r\n/HexValues Hex instead of Int notation (default is Int)\r\n-Log LogFile\t\t\tError and log file\r\n\r\nExamples:\r\n\r\na) \"CalConv.exe\"\r\n    -> Without option, start Dialog\r\n\r\nb) \"CalConv.exe -CVX myProject.csv -A2L myProject.a2l -Log log.txt\"\r\n    -> Convert the CVX file 'myProject.csv' into the CVX V1.0 file 'myProject.csv.csv'.\r\n\r\nc) \"CalConv.exe -DCM myProject.dcm -CVXFormat CVX2.1 -OUT myProject.csv -Log log.txt \"\r\n    -> Convert the DCM file 'myProject.dcm' into the CVX V2.1 file 'myProject.dcm.csv'.\r\n", "CalConv");
+            MessageBox.Show(s + "Usage:\r\n\n CalConv.exe [-CVX CVXFile] [-DCM DCMFile] [-CDF CDFFile] [-A2L Asap2File] [-CVXFormat] [-Out OutputFile] [/HexValues] -Log LogFile\r\n\r\n-CVX CVXFile\t\t\tCVX V1.x or V2.x file which has to be converted\r\n-DCM DCMFile\t\t\tDCM file which has to be converted\r\n-CDF CDFFile\t\t\tCDF file which has to be converted\r\n-A2L Asap2File\t\t\tRelated Asap2 file (needed to resolve 'string'-conversions)\r\n-CVXFormat CVXFormat\t\tOutput format of CVX file. Possible values are CVX1.0 and CVX2.1.\r\n\t\t\t\t(It works only with DCM->CVX conversion). CVX1.0 is the default value.\r\n-Out OutputFile\t\t\tResulting CVX 1.0/CVX 2.1 output file (default is '<INPUT-File>.csv')\r\n/HexValues Hex instead of Int notation (default is Int)\r\n-Log LogFile\t\t\tError and log file\r\n\r\nExamples:\r\n\r\na) \"CalConv.exe\"\r\n    -> Without option, start Dialog\r\n\r\nb) \"CalConv.exe -CVX myProject.csv -A2L myProject.a2l -Log log.txt\"\r\n    -> Convert the CVX file 'myProject.csv' into the CVX V1.0 file 'myProject.csv.csv'.\r\n\r\nc) \"CalConv.exe -DCM myProject.dcm -CVXFormat CVX2.1 -OUT myProject.csv -Log log.txt \"\r\n    -> Convert the DCM file 'myProject.dcm' into the CVX V2.1 file 'myProject.csv'.\r\n", "CalConv");
         }
 
         [DllImport("user32.dll", EntryPoint = "FindWindow")]

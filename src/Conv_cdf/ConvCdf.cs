@@ -154,7 +154,9 @@ namespace Conv_cdf
                                         
                                             int list_range_low = 0;
                                        
-                                            for (int z = 0; z < second_axis_pts_list.Count; z++)
+                                            // The stored points of the second axis also end in
+                                            // an empty entry, which Count-1 leaves out.
+                                            for (int z = 0; z < second_axis_pts_list.Count-1; z++)
                                             {
                                                 wfs.Write( ";" + second_axis_pts_list[z] + ";");
                                                     for(int y = list_range_low; y < (list_range_low + list_count); y++)
@@ -215,6 +217,7 @@ namespace Conv_cdf
                                             wfs.Write(ConvertString(sTemp4) + ";");
                                         }
                                         iNameFlag = 0;
+                                        single_axis_pts_list.Clear();
                                         // Ends the axis line of the curve and starts the value
                                         // line with this prefix.
                                         wfs.Write("\r\n::;;");
@@ -363,9 +366,9 @@ namespace Conv_cdf
             if ((this.m_HexValues) && (Value != string.Empty))
             {
                 System.Double dValue;
-                // The value already has ',' as its decimal mark. Parsing therefore follows the
-                // current culture, so whether "1,5" counts as a fraction depends on that culture.
-                if (System.Double.TryParse(Value, out dValue))
+                // The value already has ',' as its decimal mark, so it is parsed with the de-DE
+                // culture.
+                if (System.Double.TryParse(Value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.GetCultureInfo("de-DE"), out dValue))
                     if (dValue == Math.Round(dValue))
                         return string.Format("0x{0:X}", (int)dValue);
             }

@@ -13,7 +13,8 @@ namespace Conv_csv
 	/// <summary>
 	/// Converts one CSV 2.0 calibration file to the 1.0 layout, and the whole job runs inside the
 	/// constructor. Callers read Result afterwards; false means a missing input, a log file that
-	/// could not be opened, or the user declining to go on without an ASAP2 file.
+	/// could not be opened, the user declining to go on without an ASAP2 file, or an error
+	/// during the conversion.
 	/// </summary>
 	public class CsvConverter
 	{
@@ -119,7 +120,7 @@ namespace Conv_csv
 				m_bResult = false;
 
 				//release COM objects
-				if (parser != null)
+				if (parser != null && Marshal.IsComObject(parser))
 				{
 					while (Marshal.ReleaseComObject(parser) > 0);
 					parser = null;
@@ -610,15 +611,15 @@ namespace Conv_csv
 
 			catch (Exception e1)
 			{
+				m_bResult = false;
 				if (sLogFile == "")
 				{
-					// "Zeile" reports the array index i, which is 0-based, so it is one less than
-					// the line number in the file.
-					MessageBox.Show(e1.Message + "\r\n" + "Zeile: " + i.ToString(), "CalConv");
+					// "Zeile" reports the line number in the file, one more than the index i.
+					MessageBox.Show(e1.Message + "\r\n" + "Zeile: " + (i + 1).ToString(), "CalConv");
 				}
 				else
 				{
-					swLog.WriteLine(e1.Message + "\r\n" + "Zeile: " + i.ToString());
+					swLog.WriteLine(e1.Message + "\r\n" + "Zeile: " + (i + 1).ToString());
 				}
 
 
@@ -632,7 +633,7 @@ namespace Conv_csv
 				swLog.Close();
 
 				//release COM objects
-				if (parser != null)
+				if (parser != null && Marshal.IsComObject(parser))
 				{
 					while (Marshal.ReleaseComObject(parser) > 0);
 					parser = null;
