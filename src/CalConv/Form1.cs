@@ -30,11 +30,11 @@ namespace CalConv
             textBoxOutput = AddTextBox("Output file:", "textBoxOutput", 42);
             textBoxAsap = AddTextBox("ASAP2 file:", "textBoxAsap", 72);
 
-            radioCvx = new RadioButton { Name = "radioCvx", Text = "CVX", Location = new Point(12, 106), AutoSize = true, Checked = true };
-            radioDcm = new RadioButton { Name = "radioDcm", Text = "DCM", Location = new Point(82, 106), AutoSize = true };
-            radioCdf = new RadioButton { Name = "radioCdf", Text = "CDF", Location = new Point(152, 106), AutoSize = true };
-            checkHexValues = new CheckBox { Name = "checkHexValues", Text = "Hex values", Location = new Point(12, 136), AutoSize = true };
-            checkCvx21 = new CheckBox { Name = "checkCvx21", Text = "CVX 2.1", Location = new Point(152, 136), AutoSize = true };
+            radioCvx = new RadioButton { Name = "radioCvx", Text = "CVX", Location = new Point(12, 106), Size = new Size(90, 24), Checked = true };
+            radioDcm = new RadioButton { Name = "radioDcm", Text = "DCM", Location = new Point(112, 106), Size = new Size(90, 24) };
+            radioCdf = new RadioButton { Name = "radioCdf", Text = "CDF", Location = new Point(212, 106), Size = new Size(90, 24) };
+            checkHexValues = new CheckBox { Name = "checkHexValues", Text = "Hex values", Location = new Point(12, 136), Size = new Size(100, 24) };
+            checkCvx21 = new CheckBox { Name = "checkCvx21", Text = "CVX 2.1", Location = new Point(112, 136), Size = new Size(100, 24) };
             buttonConvert = new Button { Name = "buttonConvert", Text = "Convert", Location = new Point(420, 160), Size = new Size(88, 28) };
             buttonConvert.Click += new EventHandler(buttonConvert_Click);
 

@@ -101,7 +101,7 @@ namespace CalConv.Tests
         }
 
         [Theory]
-        [InlineData(1, "Usage:", "-DCM", "in.dcm")]
+        [InlineData(1, "into the CVX V2.1 file 'myProject.csv'.", "-DCM", "in.dcm")]
         [InlineData(1, "Unknown argument [-XYZ]", "-DCM", "in.dcm", "-XYZ", "-Log", "log.txt")]
         [InlineData(1, "Please specify a Log-File.", "-DCM", "in.dcm", "-A2L", "in.a2l")]
         [InlineData(1, "Please specify a CVX- or DCM-File.", "-A2L", "in.a2l", "-Log", "log.txt")]
