@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using System.Globalization;
-using System.Threading;
 using Xunit;
 
 namespace CalConv.Tests
@@ -68,23 +66,14 @@ namespace CalConv.Tests
         [Fact]
         public void HexValuesWriteWholeNumbersAsHexAndKeepDecimalCommas()
         {
-            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
-            Thread.CurrentThread.CurrentCulture = CultureInfo.GetCultureInfo("en-US");
-            try
+            using (TestFiles files = new TestFiles("en-US"))
             {
-                using (TestFiles files = new TestFiles())
-                {
-                    files.Write("in.dcm", "FESTWERT Num\n   WERT 12\nEND\nKENNLINIE C 2\n   WERT 1.5 255\nEND\n");
+                files.Write("in.dcm", "FESTWERT Num\n   WERT 12\nEND\nKENNLINIE C 2\n   WERT 1.5 255\nEND\n");
 
-                    Assert.Equal(0, files.Run(new List<string>(), "-DCM", "in.dcm", "-CVXFormat", "CVX2.1", "-Log", "log.txt", "/HexValues"));
-                    string output = files.Read("in.dcm.csv");
-                    Assert.Contains("VALUE;;0xC\n", output);
-                    Assert.Contains(";;1,5;0xFF\n", output);
-                }
-            }
-            finally
-            {
-                Thread.CurrentThread.CurrentCulture = culture;
+                Assert.Equal(0, files.Run(new List<string>(), "-DCM", "in.dcm", "-CVXFormat", "CVX2.1", "-Log", "log.txt", "/HexValues"));
+                string output = files.Read("in.dcm.csv");
+                Assert.Contains("VALUE;;0xC\n", output);
+                Assert.Contains(";;1,5;0xFF\n", output);
             }
         }
 

@@ -1,5 +1,3 @@
-using System.Globalization;
-using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -88,18 +86,9 @@ namespace CalConv.Tests
         [Fact]
         public void CdfHexValuesWriteWholeNumbersAsHexAndKeepDecimalCommas()
         {
-            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
-            Thread.CurrentThread.CurrentCulture = CultureInfo.GetCultureInfo("en-US");
-            try
+            using (TestFiles files = new TestFiles("en-US"))
             {
-                using (TestFiles files = new TestFiles())
-                {
-                    Assert.Contains(";Curve1\nCURVE;X_Axis;0x1;0x2;0x3;0x4;;\n::;;1,5;0x1;0,9;0x2;\n", ConvertCdf(files, true));
-                }
-            }
-            finally
-            {
-                Thread.CurrentThread.CurrentCulture = culture;
+                Assert.Contains(";Curve1\nCURVE;X_Axis;0x1;0x2;0x3;0x4;;\n::;;1,5;0x1;0,9;0x2;\n", ConvertCdf(files, true));
             }
         }
     }

@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -39,9 +41,16 @@ namespace CalConv.Tests
 
         public readonly string Dir = Path.Combine(Path.GetTempPath(), "calconv-" + Guid.NewGuid().ToString("N"));
 
-        public TestFiles()
+        private readonly CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+
+        /// <summary>
+        /// With a culture name, the test runs in that culture until Dispose.
+        /// </summary>
+        public TestFiles(string cultureName = null)
         {
             Directory.CreateDirectory(Dir);
+            if (cultureName != null)
+                Thread.CurrentThread.CurrentCulture = CultureInfo.GetCultureInfo(cultureName);
         }
 
         public string Write(string name, string text)
@@ -86,7 +95,7 @@ namespace CalConv.Tests
         public static List<string> AnswerBoxes(DialogResult answer, Action action)
         {
             List<string> texts = new List<string>();
-            using (Timer timer = new Timer { Interval = 50 })
+            using (System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 })
             {
                 timer.Tick += (s, e) =>
                 {
@@ -104,6 +113,7 @@ namespace CalConv.Tests
 
         public void Dispose()
         {
+            Thread.CurrentThread.CurrentCulture = culture;
             Directory.Delete(Dir, true);
         }
     }
