@@ -313,7 +313,7 @@ namespace A2COMPARSERLib
 					if (kind != null)
 						return;
 				}
-				if (!t.Quoted && t.Text == "/begin")
+				else if (!t.Quoted && t.Text == "/begin")
 				{
 					if (m_iPos >= m_Tokens.Count)
 						break;
