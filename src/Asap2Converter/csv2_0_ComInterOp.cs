@@ -113,6 +113,7 @@ namespace Asap2Converter
 		/// </summary>
 		public string ReplaceString(string name, string string_wert)
 		{
+			m_sLog = "";
 			if (da == null)
 			{
 				m_sLog += string.Format("Cannot found string value '{0}' by the definition '{1}'.", string_wert, name);
@@ -174,8 +175,8 @@ namespace Asap2Converter
 										IAsap2Symbol SymAxis = POS_axis.GetIdent(0);
 										// A non-standard axis takes its values from an AXIS_PTS
 										// object, so name is replaced with that object's name. The
-										// lookup below then uses that object's conversion instead
-										// of the map's.
+										// lookup below then searches the AXIS_PTS objects and uses
+										// that object's conversion instead of the map's.
 										if (SymAxis.GetString() != "STD_AXIS")
 										{
 											IAsap2Element Points = (IAsap2Element)Axis_descr.GetElementByKey(da.AXIS_PTS_REF);
@@ -190,6 +191,7 @@ namespace Asap2Converter
 													if ((PointsElem != null) && (PointsElem.IsExisting() != 0))
 													{
 														name = PointsElem.GetString(0);
+														ElemChar = BlkModule.GetElementByKey(da.AXIS_PTS);
 													}
 												}
 											}

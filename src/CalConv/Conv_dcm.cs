@@ -185,19 +185,23 @@ namespace CalConv
 					stat = new PStatus();
 					status = stat;
 					// The A2ML and IF_DATA blocks are skipped during parsing. A parse failure is
-					// only shown to the user, and the conversion then continues with da left
-					// unset.
+					// shown to the user and stops the conversion.
 					parser.SkipA2MLBlock(1);
 					parser.SkipIfDataBlocks(1);
 					da = parser.ParseFile(sTextBoxAsap, status);
 				}
 			} catch(System.Exception e){
 				MessageBox.Show(e.Message, "CalConv");
+				m_bResult = false;
+				swLog.Close();
+				return;
 			}
 			
 			String ok = "";
 			if(sTextBoxLoad == ""){
 				MessageBox.Show("Please specify the DCM-File you want to convert", "CalConv");
+				m_bResult = false;
+				swLog.Close();
 				return;
 			}
 			
@@ -859,7 +863,7 @@ namespace CalConv
 				string strHelp = werte[i].ToString();
 
 				if(strHelp.StartsWith("'")) {
-					strHelp.Replace("'", "\"");
+					strHelp = strHelp.Replace("'", "\"");
 				}
 
 				// Text aus Array schreiben
@@ -886,7 +890,7 @@ namespace CalConv
 				string strHelp = werte[i].ToString();
 
 				if(strHelp.StartsWith("'")) {
-					strHelp.Replace("'", "\"");
+					strHelp = strHelp.Replace("'", "\"");
 				}
 				
 				sw.Write(strHelp);
@@ -953,9 +957,8 @@ namespace CalConv
 							if(m_HexValues && double.TryParse(help, out value) && value == Math.Round(value))
 							{
 								// Whole numbers are written as hex only when hex output is
-								// requested, for example 255.0 becomes 0xFF. The cast to int
-								// limits this to values within the Int32 range.
-								help = string.Format("0x{0:X}", (int)value);
+								// requested, for example 255.0 becomes 0xFF, as 32-bit values.
+								help = string.Format("0x{0:X}", (uint)(long)value);
 							}
 							// In einer globalen ArrayList soll der Inhalt von help abgelegt werden.
 							werte.Add(help);
@@ -969,7 +972,7 @@ namespace CalConv
 						double value;
 						if(m_HexValues && strHelp != string.Empty && double.TryParse(strHelp, out value) && value == Math.Round(value))
 						{
-							strHelp = string.Format("0x{0:X}", (int)value);
+							strHelp = string.Format("0x{0:X}", (uint)(long)value);
 						}
 						// For CVX 2.1, strings are written in double quotes and are not resolved
 						// through ASAP2.
@@ -993,7 +996,7 @@ namespace CalConv
 						double value;
 						if(m_HexValues && help2 != string.Empty && double.TryParse(help2, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.GetCultureInfo("de-DE"), out value) && value == Math.Round(value))
 						{
-							help2 = string.Format("0x{0:X}", (int)value);
+							help2 = string.Format("0x{0:X}", (uint)(long)value);
 						}
 						werte.Add(help2);
 					}

@@ -79,7 +79,7 @@ namespace CalConv
                             }
                         case "-CDF":
                             MessageBox.Show("CDF converter not supported.".ToString(), "CalConv");
-                            return 0;
+                            return 1;
                         case "-A2L":
                             if (i + 1 < args.Length && args[++i].ToUpper().EndsWith(".A2L") && args[i] != null && args[i] != "")
                             {

@@ -21,10 +21,10 @@ namespace Conv_cdf
             // Kept in a field so that ConvertString can choose between hexadecimal and plain
             // output for every value written.
             m_HexValues = HexValues;
+            System.Xml.XmlTextReader reader = null;
+            StreamWriter wfs = null;
             try
             {
-                System.Xml.XmlTextReader reader = null;
-
                 if (!File.Exists(sTextBoxLoad))
                 {
                     MessageBox.Show("The file " + sTextBoxLoad + " does not exist.", "CalConv");
@@ -50,9 +50,8 @@ namespace Conv_cdf
 
                 // open result file
                 FileStream fs = new FileStream(sTextBoxSave,FileMode.Create,FileAccess.Write);
-                // Closed only on the success path. If an exception is caught, the output may be
-                // left partly written.
-                StreamWriter wfs = new StreamWriter(fs);
+                // If an exception is caught, the output is closed with what was written so far.
+                wfs = new StreamWriter(fs);
                 
                 // name and axis pts as key and value
 
@@ -243,11 +242,9 @@ namespace Conv_cdf
                                 if (s_name_open_tag == "VALUE")
                                 {
                                 String strValue1 = reader.Value;
-                                // Splitting on runs of whitespace gives an empty first or last
-                                // element when the text has leading or trailing whitespace. Those
-                                // empty elements are added to the list and count toward the branch
-                                // tests above.
-                                string[] sub2 = sp.Split( strValue1 );
+                                // Leading and trailing whitespace is trimmed first, so splitting on
+                                // runs of whitespace gives no empty elements.
+                                string[] sub2 = sp.Split( strValue1.Trim() );
                                 foreach( string s2 in sub2)
                                 {
                                     axis_pts_list.Add(s2);
@@ -326,7 +323,8 @@ namespace Conv_cdf
                 wfs.WriteLine(";" + s_name);
                 if (axis_pts_list.Count == 1)
                 {
-                    wfs.WriteLine("AXIS_PTS");
+                    wfs.WriteLine("VALUE;" + ConvertString(axis_pts_list[0].ToString().Replace('.', ',')) + ";");
+                    axis_pts_list.Clear();
                 }
 
                 string conv;
@@ -355,6 +353,10 @@ namespace Conv_cdf
             }
             catch (Exception e)
             {
+                 if (wfs != null)
+                     wfs.Close();
+                 if (reader != null)
+                     reader.Close();
                  MessageBox.Show(e.Message,"CalConv");
             }
 
@@ -370,7 +372,7 @@ namespace Conv_cdf
                 // culture.
                 if (System.Double.TryParse(Value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.GetCultureInfo("de-DE"), out dValue))
                     if (dValue == Math.Round(dValue))
-                        return string.Format("0x{0:X}", (int)dValue);
+                        return string.Format("0x{0:X}", (uint)(long)dValue);
             }
             return Value;
         }

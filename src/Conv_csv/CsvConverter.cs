@@ -4,6 +4,7 @@ namespace Conv_csv
 	using System.IO;
 	using System.Windows.Forms;
 	using System.IO.IsolatedStorage;
+	using System.Linq;
 	using System.Text;
 	using System.Runtime.InteropServices;
 	using A2COMPARSERLib;
@@ -65,9 +66,7 @@ namespace Conv_csv
 				return;
 			}
 
-			// A failed parse only shows a message, so conversion goes on with da still null. In
-			// that case ReplaceString logs each lookup and returns "0", and string values are then
-			// written as 0.
+			// A failed parse shows a message and stops the conversion with Result false.
 			try
 			{
 				//Prepare A2L parsing
@@ -94,6 +93,8 @@ namespace Conv_csv
 			catch (System.Exception eParse)
 			{
 				System.Windows.Forms.MessageBox.Show(eParse.Message, "CalConv");
+				m_bResult = false;
+				return;
 			}
 
 			//Open File to save Test Output
@@ -211,7 +212,7 @@ namespace Conv_csv
 									if (log == "ok")
 									{
 										swLog.WriteLine("The CVX file contains a string-conversion. The Name of the string-conversion is "
-											+ CorrectTest.ToString() + " .\n To resolve the string-conversions you have to specify a ASAP2 file.");
+											+ string.Join(", ", CorrectTest.Cast<Match>()) + " .\n To resolve the string-conversions you have to specify a ASAP2 file.");
 									}
 
 									bool bStringConversion = false;
@@ -277,7 +278,7 @@ namespace Conv_csv
 									if (log == "ok")
 									{
 										swLog.WriteLine("The CVX file contains a string-conversion. The Name of the string-conversion is "
-											+ CorrectTest.ToString() + " . To resolve the string-conversions you have to specify a ASAP2 file.");
+											+ string.Join(", ", CorrectTest.Cast<Match>()) + " . To resolve the string-conversions you have to specify a ASAP2 file.");
 									}
 
 									bool bDataBlockPresent = false;
@@ -391,7 +392,7 @@ namespace Conv_csv
 									if (log == "ok")
 									{
 										swLog.WriteLine("The CVX file contains a string-conversion. The Name of the string-conversion is "
-											+ CorrectTest.ToString() + " . To resolve the string-conversions you have to specify a ASAP2 file.");
+											+ string.Join(", ", CorrectTest.Cast<Match>()) + " . To resolve the string-conversions you have to specify a ASAP2 file.");
 									}
 
 									if (CorrectTest.Count > 0)
@@ -453,13 +454,13 @@ namespace Conv_csv
 									if (log == "ok")
 									{
 										swLog.WriteLine("The CVX file contains a string-conversion. The Name of the string-conversion is "
-											+ CorrectTest.ToString() + " . To resolve the string-conversions you have to specify a ASAP2 file.");
+											+ string.Join(", ", CorrectTest.Cast<Match>()) + " . To resolve the string-conversions you have to specify a ASAP2 file.");
 									}
 
 									bool bDataBlockPresent = false;
 									// Each MAP line that contains quoted values is handled in
-									// turn, advancing i until a line without a quoted value is
-									// reached. That next line must not be null.
+									// turn, advancing i until a line without a quoted value, or
+									// the end of the file, is reached.
 									while (CorrectTest.Count > 0)
 									{
 										bool bWrote = false;
@@ -504,7 +505,7 @@ namespace Conv_csv
 										}
 
 										i++;
-										CorrectTest = regex4.Matches(lines[i]);
+										CorrectTest = regex4.Matches(lines[i] ?? "");
 
 										if (bDataBlockPresent)
 											sw.WriteLine();
@@ -683,7 +684,8 @@ namespace Conv_csv
 		/// <summary>
 		/// When hex output is on, a value that parses as a whole number is written as hex. For
 		/// example "255" becomes "0xFF", "12.0" becomes "0xC", and "-1" becomes "0xFFFFFFFF"
-		/// because it is cast to int. Text, fractions and empty strings are returned unchanged.
+		/// because it is written as a 32-bit value. Text, fractions and empty strings are returned
+		/// unchanged.
 		/// Parsing uses the current culture.
 		/// </summary>
 		private string ConvertString(string Value)
@@ -695,7 +697,7 @@ namespace Conv_csv
 				{
 					if (result == Math.Round(result))
 					{
-						return string.Format("0x{0:X}", (int)result);
+						return string.Format("0x{0:X}", (uint)(long)result);
 					}
 				}
 			}

@@ -57,6 +57,7 @@ namespace A2COMPARSERLib
 		IAsap2Symbol COMPU_VTAB { get; }
 		IAsap2Symbol COMPU_VTAB_RANGE { get; }
 		IAsap2Symbol AXIS_DESCR { get; }
+		IAsap2Symbol AXIS_PTS { get; }
 		IAsap2Symbol AXIS_PTS_REF { get; }
 		IAsap2Symbol COMPU_TAB_REF { get; }
 		IAsap2Symbol DEFAULT_VALUE { get; }
@@ -210,6 +211,7 @@ namespace A2COMPARSERLib
 		public IAsap2Symbol COMPU_VTAB { get { return new Asap2Symbol("COMPU_VTAB"); } }
 		public IAsap2Symbol COMPU_VTAB_RANGE { get { return new Asap2Symbol("COMPU_VTAB_RANGE"); } }
 		public IAsap2Symbol AXIS_DESCR { get { return new Asap2Symbol("AXIS_DESCR"); } }
+		public IAsap2Symbol AXIS_PTS { get { return new Asap2Symbol("AXIS_PTS"); } }
 		public IAsap2Symbol AXIS_PTS_REF { get { return new Asap2Symbol("AXIS_PTS_REF"); } }
 		public IAsap2Symbol COMPU_TAB_REF { get { return new Asap2Symbol("COMPU_TAB_REF"); } }
 		public IAsap2Symbol DEFAULT_VALUE { get { return new Asap2Symbol("DEFAULT_VALUE"); } }
@@ -251,6 +253,7 @@ namespace A2COMPARSERLib
 			{ "CHARACTERISTIC", new[] { "Name", "LongIdentifier", "Type", "Address", "Deposit", "MaxDiff", "Conversion", "LowerLimit", "UpperLimit" } },
 			{ "AXIS_DESCR", new[] { "Attribute", "InputQuantity", "Conversion", "MaxAxisPoints", "LowerLimit", "UpperLimit" } },
 			{ "AXIS_PTS_REF", new[] { "AxisPoints" } },
+			{ "AXIS_PTS", new[] { "Name", "LongIdentifier", "Address", "InputQuantity", "Deposit", "MaxDiff", "Conversion", "MaxAxisPoints", "LowerLimit", "UpperLimit" } },
 			{ "COMPU_METHOD", new[] { "Name", "LongIdentifier", "ConversionType", "Format", "Unit" } },
 			{ "COMPU_TAB_REF", new[] { "ConversionTable" } },
 			{ "COMPU_VTAB", new[] { "Name", "LongIdentifier", "ConversionType", "NumberValuePairs" } },

@@ -32,6 +32,7 @@ namespace CalConv.Tests
         [InlineData("Switch", "On", -1, "1")]     // COMPU_VTAB
         [InlineData("Mode", "High", -1, "5")]     // COMPU_VTAB_RANGE: lower bound
         [InlineData("Curve1", "On", 0, "1")]      // STD_AXIS: the axis's own conversion
+        [InlineData("Curve2", "High", 0, "5")]    // AXIS_PTS_REF: the AXIS_PTS object's conversion
         public void TextIsResolvedThroughItsConversion(string name, string text, int axis, string expected)
         {
             string log;

@@ -17,7 +17,8 @@ namespace CalConv.Tests
             using (TestFiles files = new TestFiles())
             {
                 files.Write("in.a2l", TestFiles.Asap2);
-                files.Write("in.csv", "CALIBRATION VALUES V2.0;,;*;\"\"\n\nSwitch\nVALUE;;\"On\"\n\nPlain\nVALUE;;42\n");
+                files.Write("in.csv", "CALIBRATION VALUES V2.0;,;*;\"\"\n\nSwitch\nVALUE;;\"On\"\n\nPlain\nVALUE;;42\n"
+                    + "\nSwitch\nMAP\n;;0;1\n;0;\"On\";\"Off\"\n");
                 List<string> boxes = new List<string>();
 
                 Assert.Equal(0, files.Run(boxes, "-CVX", "in.csv", "-A2L", "in.a2l", "-Log", "log.txt"));
@@ -25,6 +26,7 @@ namespace CalConv.Tests
                 Assert.StartsWith("CALIBRATION VALUES V1.0;,;*", lines[0]);
                 Assert.Equal("VALUE;;1", lines[3].TrimEnd());
                 Assert.Equal("VALUE;;42", lines[7].TrimEnd());
+                Assert.Equal(";;1;0", lines[13].TrimEnd());   // a MAP row with texts as the file's last line
                 Assert.Contains("converted successfully", files.Read("log.txt"));
                 Assert.Empty(boxes);
             }
@@ -95,7 +97,7 @@ namespace CalConv.Tests
         [InlineData(1, "Please specify a Log-File.", "-DCM", "in.dcm", "-A2L", "in.a2l")]
         [InlineData(1, "Please specify a CVX- or DCM-File.", "-A2L", "in.a2l", "-Log", "log.txt")]
         [InlineData(1, "Usage:", "-DCM", "in.txt", "-Log", "log.txt")]
-        [InlineData(0, "CDF converter not supported.", "-CDF", "in.cdf", "-Log", "log.txt")]
+        [InlineData(1, "CDF converter not supported.", "-CDF", "in.cdf", "-Log", "log.txt")]
         public void CommandLineMistakesAreAnswered(int exitCode, string message, params string[] args)
         {
             using (TestFiles files = new TestFiles())

@@ -9,6 +9,7 @@ namespace CalConv.Tests
     public class DialogAndCdfTests
     {
         const string Cdf = "<CDF>\n<I><NAME>Val1</NAME><VALUE>1.5</VALUE></I>\n"
+            + "<I><NAME>Val2</NAME><VALUE>\n 2.5 \n</VALUE></I>\n"
             + "<I><NAME>Load_Axis</NAME><VALUE>10 50</VALUE></I>\n"
             + "<I><NAME>Curve1</NAME><VALUE>1 2</VALUE><AXIS>Load_Axis</AXIS></I>\n"
             + "<I><NAME>Last</NAME><VALUE>7</VALUE></I>\n</CDF>\n";
@@ -53,6 +54,8 @@ namespace CalConv.Tests
                 Assert.Equal(new[] { "The file was converted successfully." }, Convert(input, "", "radioCdf"));
                 string output = files.Read("in.xml.csv");
                 Assert.Contains(";Val1\nVALUE;1,5;\n", output);
+                Assert.Contains(";Val2\nVALUE;2,5;\n", output);
+                Assert.EndsWith(";Last\nVALUE;7;\n", output);
                 Assert.Contains(";Load_Axis\nAXIS_PTS;10;50;\n", output);
                 Assert.Contains(";Curve1\nCURVE;Load_Axis;10;50;;\n::;;1;2;\n", output);
             }

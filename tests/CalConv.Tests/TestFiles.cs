@@ -28,6 +28,10 @@ namespace CalConv.Tests
     /begin CHARACTERISTIC Curve1 """" CURVE 0x1003 RL 0 CM_Ident 0 255
       /begin AXIS_DESCR STD_AXIS NO_INPUT_QUANTITY CM_OnOff 2 0 1 /end AXIS_DESCR
     /end CHARACTERISTIC
+    /begin CHARACTERISTIC Curve2 """" CURVE 0x1004 RL 0 CM_Ident 0 255
+      /begin AXIS_DESCR COM_AXIS NO_INPUT_QUANTITY CM_Ident 2 0 10 AXIS_PTS_REF Ax_Mode /end AXIS_DESCR
+    /end CHARACTERISTIC
+    /begin AXIS_PTS Ax_Mode """" 0x2000 NO_INPUT_QUANTITY RL 0 CM_Mode 2 0 10 /end AXIS_PTS
     /begin COMPU_METHOD CM_OnOff """" TAB_VERB ""%3.0"" """" COMPU_TAB_REF VT_OnOff /end COMPU_METHOD
     /begin COMPU_METHOD CM_Mode """" TAB_VERB ""%3.0"" """" COMPU_TAB_REF VTR_Mode /end COMPU_METHOD
     /begin COMPU_METHOD CM_Bad """" TAB_VERB ""%3.0"" """" COMPU_TAB_REF VT_Bad /end COMPU_METHOD
