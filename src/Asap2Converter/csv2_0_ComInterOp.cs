@@ -157,7 +157,7 @@ namespace Asap2Converter
 					IAsap2Block BlkChar = ElemChar.GetBlockByName(da.GetAsap2Symbol(name));
 					if (BlkChar != null)
 					{
-						IAsap2Element Elem_axis = (IAsap2Element)BlkChar.GetElementByKey(da.AXIS_DESCR);
+						IAsap2Element Elem_axis = BlkChar.GetElementByKey(da.AXIS_DESCR);
 						if ((Elem_axis != null) && (Elem_axis.IsExisting() != 0))
 						{
 							//avoid crash in case of invalid line containing not existing embeddeb block
@@ -166,10 +166,10 @@ namespace Asap2Converter
 							// the characteristic itself is used instead.
 							if (m_bIsAxis < uiCount)
 							{
-								IAsap2Block Axis_descr = (IAsap2Block)Elem_axis.GetEmbeddedBlock((uint)m_bIsAxis);
+								IAsap2Block Axis_descr = Elem_axis.GetEmbeddedBlock((uint)m_bIsAxis);
 								if (Axis_descr != null)
 								{
-									IAsap2Element POS_axis = (IAsap2Element)Axis_descr.GetElementByKey(da.Attribute);
+									IAsap2Element POS_axis = Axis_descr.GetElementByKey(da.Attribute);
 									if ((POS_axis != null) && (POS_axis.IsExisting() != 0))
 									{
 										IAsap2Symbol SymAxis = POS_axis.GetIdent(0);
@@ -179,15 +179,15 @@ namespace Asap2Converter
 										// that object's conversion instead of the map's.
 										if (SymAxis.GetString() != "STD_AXIS")
 										{
-											IAsap2Element Points = (IAsap2Element)Axis_descr.GetElementByKey(da.AXIS_PTS_REF);
+											IAsap2Element Points = Axis_descr.GetElementByKey(da.AXIS_PTS_REF);
 											if ((Points != null) && (Points.IsExisting() != 0))
 											{
 												//avoid crash in case of invalid line containing AXIS_PTS_REF definition
 												//without reference to AXIS_PTS definition
-												IAsap2Block PointsBlk = (IAsap2Block)Points.GetEmbeddedBlock(0);
+												IAsap2Block PointsBlk = Points.GetEmbeddedBlock(0);
 												if (PointsBlk != null)
 												{
-													IAsap2Element PointsElem = (IAsap2Element)PointsBlk.GetElementByKey(da.AxisPoints);
+													IAsap2Element PointsElem = PointsBlk.GetElementByKey(da.AxisPoints);
 													if ((PointsElem != null) && (PointsElem.IsExisting() != 0))
 													{
 														name = PointsElem.GetString(0);
@@ -198,7 +198,7 @@ namespace Asap2Converter
 										}
 										else //If STD_Axis
 										{
-											IAsap2Element Conv = (IAsap2Element)Axis_descr.GetElementByKey(da.Conversion);
+											IAsap2Element Conv = Axis_descr.GetElementByKey(da.Conversion);
 											if ((Conv != null) && (Conv.IsExisting() != 0))
 											{
 												// A STD_AXIS keeps the map's name, but its own
@@ -233,15 +233,15 @@ namespace Asap2Converter
 							IAsap2Block BlkMeth = ElemMeth.GetBlockByName(Conv);
 							if (BlkMeth != null)
 							{
-								IAsap2Element Tab_ref = (IAsap2Element)BlkMeth.GetElementByKey(da.COMPU_TAB_REF);
+								IAsap2Element Tab_ref = BlkMeth.GetElementByKey(da.COMPU_TAB_REF);
 								if (Tab_ref != null)
 								{
 									if (Tab_ref.IsExisting() != 0)
 									{
-										IAsap2Block BlkConvTab = (IAsap2Block)Tab_ref.GetEmbeddedBlock(0);
+										IAsap2Block BlkConvTab = Tab_ref.GetEmbeddedBlock(0);
 										if (BlkConvTab != null)
 										{
-											IAsap2Element ConversionTab = (IAsap2Element)BlkConvTab.GetElementByKey(da.ConversionTable);
+											IAsap2Element ConversionTab = BlkConvTab.GetElementByKey(da.ConversionTable);
 											if (ConversionTab != null)
 											{
 												if (ConversionTab.IsExisting() != 0)
@@ -308,7 +308,7 @@ namespace Asap2Converter
 		{
 			string retVal = "";
 
-			IAsap2Element NumPair = (IAsap2Element)blockVTab.GetElementByKey(da.NumberValuePairs);
+			IAsap2Element NumPair = blockVTab.GetElementByKey(da.NumberValuePairs);
 
 			if (NumPair != null)
 			{
@@ -325,7 +325,7 @@ namespace Asap2Converter
 							{
 								for (long h = 0; h < NumberPair; h++)
 								{
-									IAsap2Block BlockP = (IAsap2Block)elemPaar.GetEmbeddedBlock((uint)h);
+									IAsap2Block BlockP = elemPaar.GetEmbeddedBlock((uint)h);
 									IAsap2Element iv = BlockP.GetElementByKey(da.InVal);
 
 									uint cntIV = 0;
@@ -374,7 +374,7 @@ namespace Asap2Converter
 				}
 			}
 
-			IAsap2Element elemDefVal = (IAsap2Element)blockVTab.GetElementByKey(da.DEFAULT_VALUE);
+			IAsap2Element elemDefVal = blockVTab.GetElementByKey(da.DEFAULT_VALUE);
 
 			if (elemDefVal != null)
 			{
@@ -412,7 +412,7 @@ namespace Asap2Converter
 		{
 			string retVal = "";
 
-			IAsap2Element NumPairs = (IAsap2Element)blockVTabRange.GetElementByKey(da.NumberValueTriples);
+			IAsap2Element NumPairs = blockVTabRange.GetElementByKey(da.NumberValueTriples);
 
 			if (NumPairs != null)
 			{
@@ -430,7 +430,7 @@ namespace Asap2Converter
 							{
 								for (long f = 0; f < NumberPair; f++)
 								{
-									IAsap2Block BlockPVT = (IAsap2Block)elemPaar.GetEmbeddedBlock((uint)f); //Paare im File
+									IAsap2Block BlockPVT = elemPaar.GetEmbeddedBlock((uint)f); //Paare im File
 
 									IAsap2Element ivMin = BlockPVT.GetElementByKey(da.InValMin);
 									uint cntIVMin = 0;
@@ -486,7 +486,7 @@ namespace Asap2Converter
 				}
 			}
 
-			IAsap2Element elemDefVal = (IAsap2Element)blockVTabRange.GetElementByKey(da.DEFAULT_VALUE);
+			IAsap2Element elemDefVal = blockVTabRange.GetElementByKey(da.DEFAULT_VALUE);
 			if (elemDefVal != null)
 			{
 				if (elemDefVal.IsExisting() != 0)

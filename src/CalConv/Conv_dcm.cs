@@ -985,7 +985,7 @@ namespace CalConv
 				MatchCollection m_Zahlen = decim.Matches(textzeile);
 				string help2 = "";
 				for (int i = 0; i < m_Zahlen.Count; i++){
-					help2 = m_Zahlen[i].Value.ToString().Trim();
+					help2 = m_Zahlen[i].Value.Trim();
 					// Decimal points become commas before parsing and output, so a DCM value of
 					// 1.5 is written as 1,5. The hex test parses that comma form with the de-DE
 					// culture.

@@ -78,7 +78,7 @@ namespace CalConv
                                 return 1;
                             }
                         case "-CDF":
-                            MessageBox.Show("CDF converter not supported.".ToString(), "CalConv");
+                            MessageBox.Show("CDF converter not supported.", "CalConv");
                             return 1;
                         case "-A2L":
                             if (i + 1 < args.Length && args[++i].ToUpper().EndsWith(".A2L") && args[i] != null && args[i] != "")
@@ -150,7 +150,7 @@ namespace CalConv
                 // reporting.
                 if (LogFile == "")
                 {
-                    MessageBox.Show("Please specify a Log-File.".ToString(), "CalConv");
+                    MessageBox.Show("Please specify a Log-File.", "CalConv");
                     writeUsage("");
                     return 1;
                 }
@@ -184,7 +184,7 @@ namespace CalConv
                 else
                 {
                     // Reached when neither an input file was given.
-                    MessageBox.Show("Please specify a CVX- or DCM-File.".ToString(), "CalConv");
+                    MessageBox.Show("Please specify a CVX- or DCM-File.", "CalConv");
                     writeUsage("");
                     return 1;
                 }

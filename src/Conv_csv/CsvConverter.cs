@@ -76,7 +76,7 @@ namespace Conv_csv
 				//events of the parser object will be handles by an instance of 
 				//a class which is decalared being the EventHandler for the called events
 				stat = new Asap2Converter.PStatus();
-				status = (Asap2Converter.PStatus)stat;
+				status = stat;
 
 				//specify some options
 				parser.SkipA2MLBlock(1);
@@ -224,7 +224,7 @@ namespace Conv_csv
 										Asap2Converter.ComInterOp clReplace = new Asap2Converter.ComInterOp();
 										clReplace.dataAccess = this.da;
 										clReplace.Status = this.stat;
-										string dummy = clReplace.ReplaceString(matchTest, ds).ToString();
+										string dummy = clReplace.ReplaceString(matchTest, ds);
 
 										if ((clReplace.Log != "") && (swLog != null))
 										{
@@ -304,7 +304,7 @@ namespace Conv_csv
 												clReplace.IsAxis = (int)Asap2Converter.ComInterOp.E_AXIS.AXIS_Y;
 											if (lines[i].StartsWith("Z_AXIS_PTS"))
 												clReplace.IsAxis = (int)Asap2Converter.ComInterOp.E_AXIS.AXIS_Z;
-											string dummy = clReplace.ReplaceString(matchTest, ds).ToString();
+											string dummy = clReplace.ReplaceString(matchTest, ds);
 
 											if ((clReplace.Log != "") && (swLog != null))
 											{
@@ -405,7 +405,7 @@ namespace Conv_csv
 											Asap2Converter.ComInterOp clReplace = new Asap2Converter.ComInterOp();
 											clReplace.dataAccess = this.da;
 											clReplace.Status = this.stat;
-											string dummy = clReplace.ReplaceString(matchTest, ds).ToString();
+											string dummy = clReplace.ReplaceString(matchTest, ds);
 
 											if ((clReplace.Log != "") && (swLog != null))
 											{
@@ -472,7 +472,7 @@ namespace Conv_csv
 											Asap2Converter.ComInterOp clReplace = new Asap2Converter.ComInterOp();
 											clReplace.dataAccess = this.da;
 											clReplace.Status = this.stat;
-											string dummy = clReplace.ReplaceString(matchTest, ds).ToString();
+											string dummy = clReplace.ReplaceString(matchTest, ds);
 
 											if ((clReplace.Log != "") && (swLog != null))
 											{
