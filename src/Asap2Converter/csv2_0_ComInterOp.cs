@@ -63,17 +63,17 @@ namespace Asap2Converter
 		/// -1 (E_UNDEF) means the characteristic's own conversion is used. 0 to 2 pick an
 		/// AXIS_DESCR entry by position.
 		/// </summary>
-		private int m_bIsAxis = -1;
+		private int m_iAxis = (int)E_AXIS.E_UNDEF;
 
 		public int IsAxis
 		{
 			get
 			{
-				return m_bIsAxis;
+				return m_iAxis;
 			}
 			set
 			{
-				m_bIsAxis = value;
+				m_iAxis = value;
 			}
 		}
 
@@ -152,7 +152,7 @@ namespace Asap2Converter
 				IAsap2Element ElemVTabRanges = BlkModule.GetElementByKey(da.COMPU_VTAB_RANGE);
 				//here we search for the requested block with keyword 'char' named e.g. 'FASTA_SPL_DDE'
 
-				if (m_bIsAxis > (int)E_AXIS.E_UNDEF)
+				if (m_iAxis > (int)E_AXIS.E_UNDEF)
 				{
 					IAsap2Block BlkChar = ElemChar.GetBlockByName(da.GetAsap2Symbol(name));
 					if (BlkChar != null)
@@ -164,9 +164,9 @@ namespace Asap2Converter
 							uint uiCount = Elem_axis.GetCount();
 							// A value index outside the described axes skips the axis lookup, and
 							// the characteristic itself is used instead.
-							if (m_bIsAxis < uiCount)
+							if (m_iAxis < uiCount)
 							{
-								IAsap2Block Axis_descr = Elem_axis.GetEmbeddedBlock((uint)m_bIsAxis);
+								IAsap2Block Axis_descr = Elem_axis.GetEmbeddedBlock((uint)m_iAxis);
 								if (Axis_descr != null)
 								{
 									IAsap2Element POS_axis = Axis_descr.GetElementByKey(da.Attribute);
