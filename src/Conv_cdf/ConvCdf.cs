@@ -44,10 +44,6 @@ namespace Conv_cdf
                 ArrayList single_axis_pts_list = new ArrayList();
                 ArrayList second_axis_pts_list = new ArrayList();
 
-                Regex rShortName = new Regex(@"(|[-]|)([\d]+.)|(\d+\s)([\d]*)| ");
-                string sQuotedString = @"[\042][\w+?\s?\W?\w+?]+?[\042]";
-    			Regex rQuotedString = new Regex(sQuotedString);
-
                 // open result file
                 FileStream fs = new FileStream(sTextBoxSave,FileMode.Create,FileAccess.Write);
                 // If an exception is caught, the output is closed with what was written so far.
@@ -58,7 +54,6 @@ namespace Conv_cdf
                 Hashtable axisPtsKeyTable = new Hashtable();
 
                 
-                string sConvAxisPts = "";
                 string x_axis_name = "";
                 string y_axis_name = "";
                 int iNameFlag = 0;
@@ -160,9 +155,9 @@ namespace Conv_cdf
                                                 wfs.Write( ";" + second_axis_pts_list[z] + ";");
                                                     for(int y = list_range_low; y < (list_range_low + list_count); y++)
                                                     {
-                                                        string sTemp2 = axis_pts_list[y].ToString();
-                                                        sTemp2 = sTemp2.Replace('.',',');
-                                                        wfs.Write(ConvertString(sTemp2)+ ";"); 
+                                                        string sTemp = axis_pts_list[y].ToString();
+                                                        sTemp = sTemp.Replace('.',',');
+                                                        wfs.Write(ConvertString(sTemp)+ ";"); 
                                                     }
                                                 
                                                     // Moves to the start of the next row's slice in
@@ -198,9 +193,9 @@ namespace Conv_cdf
                                         wfs.Write("X_AXIS_PTS;");
                                             for (int i_counter = 0; i_counter < axis_x_pts_list.Count; i_counter++)
                                             {
-                                                string sTemp3 = axis_x_pts_list[i_counter].ToString();
-                                                sTemp3 = sTemp3.Replace('.',',');
-                                                wfs.Write(ConvertString(sTemp3) + ";");
+                                                string sTemp = axis_x_pts_list[i_counter].ToString();
+                                                sTemp = sTemp.Replace('.',',');
+                                                wfs.Write(ConvertString(sTemp) + ";");
                                             }
                                         axis_x_pts_list.Clear();
                                         wfs.WriteLine();
@@ -211,9 +206,9 @@ namespace Conv_cdf
                                         wfs.Write(x_axis_name + ";");
                                         for (int c = 0; c < single_axis_pts_list.Count; c++)
                                         {
-                                            string sTemp4 = single_axis_pts_list[c].ToString();
-                                            sTemp4 = sTemp4.Replace('.',',');
-                                            wfs.Write(ConvertString(sTemp4) + ";");
+                                            string sTemp = single_axis_pts_list[c].ToString();
+                                            sTemp = sTemp.Replace('.',',');
+                                            wfs.Write(ConvertString(sTemp) + ";");
                                         }
                                         iNameFlag = 0;
                                         single_axis_pts_list.Clear();
@@ -226,9 +221,9 @@ namespace Conv_cdf
                                         
                                             for (int i_counter = 0; i_counter < axis_pts_list.Count; i_counter++)
                                             {
-                                                string sTemp5 = axis_pts_list[i_counter].ToString();
-                                                sTemp5 = sTemp5.Replace('.',',');
-                                                wfs.Write( ConvertString( sTemp5 ) + ";");
+                                                string sTemp = axis_pts_list[i_counter].ToString();
+                                                sTemp = sTemp.Replace('.',',');
+                                                wfs.Write( ConvertString( sTemp ) + ";");
                                             }
                                             axis_pts_list.Clear();
                                     }                    
