@@ -483,16 +483,14 @@ namespace CalConv
 				s = r.ReadLine();
 				if(s.StartsWith("*SSTX") == true){
 					Match m_SSTX = rSearchBeforeSSTX.Match(s);
-					string xX = m_SSTX.ToString();
-					sw.WriteLine(xX);
+					sw.WriteLine(m_SSTX.ToString());
 					sw.Write("::;");
 					fillup = false;
 				}
 				// falls *SSTY vorhanden ist
 				else if(s.StartsWith("*SSTY") == true){
 					Match m_SSTY = rSearchBeforeSSTY.Match(s);
-					string yY = m_SSTY.ToString();
-					sw.Write(yY + ";");
+					sw.Write(m_SSTY + ";");
 					fillup = false;
 				}
 				// Für Zeile mit /* WERT...*/
@@ -929,9 +927,7 @@ namespace CalConv
 			for (int i = 0; i < m.Count; i++) {
 				// entfeartnet mit delete_quote alle ". Dann wird die Zeichenfolge in help gespeichert
 				string strHelp = delete_quote.Replace(m[i].ToString(), "").Trim();
-				if (!(strHelp.Length > 0)) {
-				}
-				else{
+				if (strHelp.Length > 0) {
 					zaehler = zaehler + 1;
 					// CVX-Version 1.x: Zeichenfolge wird ueber die ASAP2-Datei rueckkonvertiert
 					if(m_bVer2_1 == false){
@@ -989,9 +985,7 @@ namespace CalConv
 					// Decimal points become commas before parsing and output, so a DCM value of
 					// 1.5 is written as 1,5. The hex test parses that comma form with the de-DE
 					// culture.
-					if (!(help2.Length > 0)) {
-					}
-					else{
+					if (help2.Length > 0) {
 						help2 = help2.Replace('.', ',');
 						double value;
 						if(m_HexValues && help2 != string.Empty && double.TryParse(help2, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.GetCultureInfo("de-DE"), out value) && value == Math.Round(value))
