@@ -204,36 +204,36 @@ namespace Conv_csv
 									// The characteristic name is expected two lines above the
 									// VALUE line. If that line is empty, the line directly above
 									// is used. This requires at least two earlier lines.
-									string matchTest = lines[i - 2];
-									if (matchTest == "")
-										matchTest = lines[i - 1];
-									matchTest = regex5.Replace(matchTest, ""); // erst wenn Name gefunden wird.
-									MatchCollection CorrectTest = regex4.Matches(lines[i]);
+									string name = lines[i - 2];
+									if (name == "")
+										name = lines[i - 1];
+									name = regex5.Replace(name, ""); // erst wenn Name gefunden wird.
+									MatchCollection quotedTexts = regex4.Matches(lines[i]);
 									if (log == "ok")
 									{
 										swLog.WriteLine("The CVX file contains a string-conversion. The Name of the string-conversion is "
-											+ string.Join(", ", CorrectTest.Cast<Match>()) + " .\n To resolve the string-conversions you have to specify a ASAP2 file.");
+											+ string.Join(", ", quotedTexts.Cast<Match>()) + " .\n To resolve the string-conversions you have to specify a ASAP2 file.");
 									}
 
 									bool bStringConversion = false;
-									for (int ut = 0; ut < CorrectTest.Count; ut++)
+									for (int ut = 0; ut < quotedTexts.Count; ut++)
 									{
-										string ds = AnfAusn.Replace(CorrectTest[ut].ToString(), "");
+										string text = AnfAusn.Replace(quotedTexts[ut].ToString(), "");
 										// A fresh ComInterOp is made for each quoted value so that
 										// its Log holds only the messages for that one lookup.
 										Asap2Converter.ComInterOp clReplace = new Asap2Converter.ComInterOp();
 										clReplace.dataAccess = this.da;
 										clReplace.Status = this.stat;
-										string dummy = clReplace.ReplaceString(matchTest, ds);
+										string resolved = clReplace.ReplaceString(name, text);
 
 										if ((clReplace.Log != "") && (swLog != null))
 										{
 											swLog.WriteLine(clReplace.Log);
 										}
 
-										if ((dummy != null) && (dummy != ""))
+										if ((resolved != null) && (resolved != ""))
 										{
-											sw.WriteLine("VALUE;;" + ConvertString(dummy));
+											sw.WriteLine("VALUE;;" + ConvertString(resolved));
 											bStringConversion = true;
 										}
 									}
@@ -270,26 +270,26 @@ namespace Conv_csv
 
 									// Same name rule as for VALUE: two lines up, or one line up if
 									// that is empty.
-									string matchTest = lines[i - 2];
-									if (matchTest == "")
-										matchTest = lines[i - 1];
-									matchTest = regex5.Replace(matchTest, ""); // erst wenn Name gefunden wird.
-									MatchCollection CorrectTest = regex4.Matches(lines[i]);
+									string name = lines[i - 2];
+									if (name == "")
+										name = lines[i - 1];
+									name = regex5.Replace(name, ""); // erst wenn Name gefunden wird.
+									MatchCollection quotedTexts = regex4.Matches(lines[i]);
 									if (log == "ok")
 									{
 										swLog.WriteLine("The CVX file contains a string-conversion. The Name of the string-conversion is "
-											+ string.Join(", ", CorrectTest.Cast<Match>()) + " . To resolve the string-conversions you have to specify a ASAP2 file.");
+											+ string.Join(", ", quotedTexts.Cast<Match>()) + " . To resolve the string-conversions you have to specify a ASAP2 file.");
 									}
 
 									bool bDataBlockPresent = false;
-									if (CorrectTest.Count > 0)
+									if (quotedTexts.Count > 0)
 									{
 										bool bWrote = false;
 										Match m1 = regex6.Match(lines[i]);
 
-										for (int ut = 0; ut < CorrectTest.Count; ut++)
+										for (int ut = 0; ut < quotedTexts.Count; ut++)
 										{
-											string ds = AnfAusn.Replace(CorrectTest[ut].ToString(), "");
+											string text = AnfAusn.Replace(quotedTexts[ut].ToString(), "");
 											Asap2Converter.ComInterOp clReplace = new Asap2Converter.ComInterOp();
 											clReplace.dataAccess = this.da;
 											clReplace.Status = this.stat;
@@ -304,14 +304,14 @@ namespace Conv_csv
 												clReplace.IsAxis = (int)Asap2Converter.ComInterOp.E_AXIS.AXIS_Y;
 											if (lines[i].StartsWith("Z_AXIS_PTS"))
 												clReplace.IsAxis = (int)Asap2Converter.ComInterOp.E_AXIS.AXIS_Z;
-											string dummy = clReplace.ReplaceString(matchTest, ds);
+											string resolved = clReplace.ReplaceString(name, text);
 
 											if ((clReplace.Log != "") && (swLog != null))
 											{
 												swLog.WriteLine(clReplace.Log);
 											}
 
-											if ((dummy != null) && (dummy != ""))
+											if ((resolved != null) && (resolved != ""))
 											{
 												// The keyword prefix is written only once, before
 												// the first resolved value. Values that cannot be
@@ -335,12 +335,12 @@ namespace Conv_csv
 												}
 
 												bDataBlockPresent = true;
-												sw.Write(ConvertString(dummy));
+												sw.Write(ConvertString(resolved));
 
 												// A separator is written only when this is not the
 												// last match. If a later match fails, the row
 												// therefore ends with a trailing ';'.
-												if (ut < CorrectTest.Count - 1)
+												if (ut < quotedTexts.Count - 1)
 												{
 													sw.Write(";");
 												}
@@ -383,36 +383,36 @@ namespace Conv_csv
 									// For a CURVE the keyword line sits between the name and the
 									// data, so the name is three lines up, or two lines up if that
 									// is empty.
-									string matchTest = lines[i - 3];//i-1;i-2=CURVE;,i-3=String-Wert
-									if (matchTest == "")
-										matchTest = lines[i - 2];
-									matchTest = regex5.Replace(matchTest, ""); // erst wenn Name gefunden wird.
+									string name = lines[i - 3];//i-1;i-2=CURVE;,i-3=String-Wert
+									if (name == "")
+										name = lines[i - 2];
+									name = regex5.Replace(name, ""); // erst wenn Name gefunden wird.
 
-									MatchCollection CorrectTest = regex4.Matches(lines[i]);
+									MatchCollection quotedTexts = regex4.Matches(lines[i]);
 									if (log == "ok")
 									{
 										swLog.WriteLine("The CVX file contains a string-conversion. The Name of the string-conversion is "
-											+ string.Join(", ", CorrectTest.Cast<Match>()) + " . To resolve the string-conversions you have to specify a ASAP2 file.");
+											+ string.Join(", ", quotedTexts.Cast<Match>()) + " . To resolve the string-conversions you have to specify a ASAP2 file.");
 									}
 
-									if (CorrectTest.Count > 0)
+									if (quotedTexts.Count > 0)
 									{
 										bool bWrote = false;
 										bool bDataBlockPresent = false;
-										for (int ut = 0; ut < CorrectTest.Count; ut++)
+										for (int ut = 0; ut < quotedTexts.Count; ut++)
 										{
-											string ds = AnfAusn.Replace(CorrectTest[ut].ToString(), "");
+											string text = AnfAusn.Replace(quotedTexts[ut].ToString(), "");
 											Asap2Converter.ComInterOp clReplace = new Asap2Converter.ComInterOp();
 											clReplace.dataAccess = this.da;
 											clReplace.Status = this.stat;
-											string dummy = clReplace.ReplaceString(matchTest, ds);
+											string resolved = clReplace.ReplaceString(name, text);
 
 											if ((clReplace.Log != "") && (swLog != null))
 											{
 												swLog.WriteLine(clReplace.Log);
 											}
 
-											if ((dummy != null) && (dummy != ""))
+											if ((resolved != null) && (resolved != ""))
 											{
 												if (!bWrote)
 												{
@@ -423,9 +423,9 @@ namespace Conv_csv
 												}
 
 												bDataBlockPresent = true;
-												sw.Write(ConvertString(dummy));
+												sw.Write(ConvertString(resolved));
 
-												if (ut < CorrectTest.Count - 1)
+												if (ut < quotedTexts.Count - 1)
 												{
 													sw.Write(";");
 												}
@@ -445,41 +445,41 @@ namespace Conv_csv
 								}
 								else if (lines[i - 1].StartsWith("MAP") || lines[i - 2].StartsWith("MAP"))
 								{
-									string matchTest = lines[i - 3];//i-1;i-2=CURVE;,i-3=String-Wert
-									if (matchTest == "")
-										matchTest = lines[i - 2];
-									matchTest = regex5.Replace(matchTest, ""); // erst wenn Name gefunden wird.
+									string name = lines[i - 3];//i-1;i-2=CURVE;,i-3=String-Wert
+									if (name == "")
+										name = lines[i - 2];
+									name = regex5.Replace(name, ""); // erst wenn Name gefunden wird.
 
-									MatchCollection CorrectTest = regex4.Matches(lines[i]);
+									MatchCollection quotedTexts = regex4.Matches(lines[i]);
 									if (log == "ok")
 									{
 										swLog.WriteLine("The CVX file contains a string-conversion. The Name of the string-conversion is "
-											+ string.Join(", ", CorrectTest.Cast<Match>()) + " . To resolve the string-conversions you have to specify a ASAP2 file.");
+											+ string.Join(", ", quotedTexts.Cast<Match>()) + " . To resolve the string-conversions you have to specify a ASAP2 file.");
 									}
 
 									bool bDataBlockPresent = false;
 									// Each MAP line that contains quoted values is handled in
 									// turn, advancing i until a line without a quoted value, or
 									// the end of the file, is reached.
-									while (CorrectTest.Count > 0)
+									while (quotedTexts.Count > 0)
 									{
 										bool bWrote = false;
 										bDataBlockPresent = false;
-										for (int ut = 0; ut < CorrectTest.Count; ut++)
+										for (int ut = 0; ut < quotedTexts.Count; ut++)
 										{
 
-											string ds = AnfAusn.Replace(CorrectTest[ut].ToString(), "");
+											string text = AnfAusn.Replace(quotedTexts[ut].ToString(), "");
 											Asap2Converter.ComInterOp clReplace = new Asap2Converter.ComInterOp();
 											clReplace.dataAccess = this.da;
 											clReplace.Status = this.stat;
-											string dummy = clReplace.ReplaceString(matchTest, ds);
+											string resolved = clReplace.ReplaceString(name, text);
 
 											if ((clReplace.Log != "") && (swLog != null))
 											{
 												swLog.WriteLine(clReplace.Log);
 											}
 
-											if ((dummy != null) && (dummy != ""))
+											if ((resolved != null) && (resolved != ""))
 											{
 												if (!bWrote)
 												{
@@ -488,9 +488,9 @@ namespace Conv_csv
 												}
 
 												bDataBlockPresent = true;
-												sw.Write(ConvertString(dummy));
+												sw.Write(ConvertString(resolved));
 
-												if (ut < CorrectTest.Count - 1)
+												if (ut < quotedTexts.Count - 1)
 												{
 													sw.Write(";");
 												}
@@ -505,7 +505,7 @@ namespace Conv_csv
 										}
 
 										i++;
-										CorrectTest = regex4.Matches(lines[i] ?? "");
+										quotedTexts = regex4.Matches(lines[i] ?? "");
 
 										if (bDataBlockPresent)
 											sw.WriteLine();
